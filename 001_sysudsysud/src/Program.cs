@@ -1,0 +1,124 @@
+using System;
+using System.IO;
+using System.Net.Cache;
+using System.Threading;
+using System.Diagnostics;
+using System.Windows.Forms;
+
+
+namespace sysud.sysud
+{
+    static class Program
+    {
+        static string AppName = "";
+        /// <summary>
+        /// 应用程序的主入口点。
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            try
+            {
+
+                foreach (string s in Environment.GetCommandLineArgs())
+                {
+                    // Only arguments shaped "/l=name" set AppName; a bare "/l" would throw on [1],
+                    // and the catch below then deletes the staged update.
+                    if (s.Split('=')[0].ToLower().Equals("/l"))
+                    {
+                        AppName = s.Split('=')[1];
+                    }
+                }
+
+                Process[] ps = Process.GetProcesses();
+                for (int i = 0; i < ps.Length; i++)
+                {
+                    // The match is a case-insensitive substring, so any process whose name
+                    // contains AppName is killed, including this updater if its own name contains
+                    // AppName.
+                    if ((AppName != "") && (ps[i].ProcessName.ToLower().IndexOf(AppName.ToLower()) >= 0))
+                    {
+                        ps[i].Kill();
+                    }
+
+                    if ((ps[i].ProcessName.IndexOf("uRestaurant") >= 0))
+                    {
+                        ps[i].Kill();
+                    }
+                }
+
+            }
+            catch (Exception)
+            {
+                if (Directory.Exists(Application.StartupPath + "\\Temp"))
+                {
+                    Directory.Delete(Application.StartupPath + "\\Temp", true);
+                }
+            }
+            // The five-second wait gives killed processes time to exit and release file locks
+            // before the files are moved.
+            Thread.Sleep(5000);
+            if (AppName != "")
+                Updateversion_Load();
+        }
+
+        private static void MoveData(string path)
+        {
+            string[] file = Directory.GetFiles(path);
+            // Every "\Temp" in the path is removed, not just the staging folder, so an install
+            // path that itself contains "\Temp" maps to the wrong target.
+            string newpath = path.Replace(@"\Temp", "");
+            if (!Directory.Exists(newpath))
+            {
+                Directory.CreateDirectory(newpath);
+            }
+            for (int i = 0; i < file.Length; i++)
+            {
+                string name = file[i].Replace(@"\Temp", "");
+                // File.Move fails if the target exists, so the old file is deleted first.
+                if (File.Exists(name))
+                    File.Delete(name);
+                File.Move(file[i], name);
+            }
+            string[] dire = Directory.GetDirectories(path);
+            for (int j = 0; j < dire.Length; j++)
+            {
+                MoveData(dire[j]);
+            }
+        }
+
+        private static void Updateversion_Load()
+        {
+            try
+            {
+                if (Directory.Exists(Application.StartupPath + "\\Temp"))
+                {
+                    MoveData(Application.StartupPath + "\\Temp");
+                    // Moved files leave an empty tree behind, which is removed here.
+                    Directory.Delete(Application.StartupPath + "\\Temp", true);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                if (Directory.Exists(Application.StartupPath + "\\Temp"))
+                {
+                    Directory.Delete(Application.StartupPath + "\\Temp", true);
+                }
+            }
+
+            try
+            {
+                if (File.Exists(Application.StartupPath + "\\" + AppName + ".exe"))
+                    Process.Start(Application.StartupPath + "\\" + AppName + ".exe");//启动程序
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            // Application.Run is never called, so Main returns and the process ends after this
+            // method.
+            Application.Exit();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using TalraTix.Connect;
+using TalraTix.Controls;
+using TalraTix.Data;
+using TalraTix.Forms;
+using TalraTix.Function;
+using System.Windows.Forms;
+
+namespace TalraTix.Class
+{
+    public interface IClass
+    {
+        bool Save();
+        bool Save(IProvider p);
+        bool Delete();
+        bool Delete(IProvider p);
+        bool Print();
+        Form PrintPreview();
+    }
+}

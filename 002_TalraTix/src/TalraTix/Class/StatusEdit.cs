@@ -1,0 +1,10 @@
+namespace TalraTix.Class
+{
+    public enum StatusEdit
+    {
+        None,
+        New,
+        Edit,
+        Delete
+    }
+}
