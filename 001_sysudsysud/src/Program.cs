@@ -22,9 +22,8 @@ namespace sysud.sysud
 
                 foreach (string s in Environment.GetCommandLineArgs())
                 {
-                    // Only arguments shaped "/l=name" set AppName; a bare "/l" would throw on [1],
-                    // and the catch below then deletes the staged update.
-                    if (s.Split('=')[0].ToLower().Equals("/l"))
+                    // Only arguments shaped "/l=name" set AppName; a bare "/l" leaves it empty.
+                    if (s.Split('=')[0].ToLower().Equals("/l") && s.Split('=').Length > 1)
                     {
                         AppName = s.Split('=')[1];
                     }
@@ -33,10 +32,8 @@ namespace sysud.sysud
                 Process[] ps = Process.GetProcesses();
                 for (int i = 0; i < ps.Length; i++)
                 {
-                    // The match is a case-insensitive substring, so any process whose name
-                    // contains AppName is killed, including this updater if its own name contains
-                    // AppName.
-                    if ((AppName != "") && (ps[i].ProcessName.ToLower().IndexOf(AppName.ToLower()) >= 0))
+                    // Only the process of AppName.exe itself is ended, whatever the case of its name.
+                    if ((AppName != "") && ps[i].ProcessName.Equals(AppName, StringComparison.OrdinalIgnoreCase))
                     {
                         ps[i].Kill();
                     }
@@ -65,16 +62,16 @@ namespace sysud.sysud
         private static void MoveData(string path)
         {
             string[] file = Directory.GetFiles(path);
-            // Every "\Temp" in the path is removed, not just the staging folder, so an install
-            // path that itself contains "\Temp" maps to the wrong target.
-            string newpath = path.Replace(@"\Temp", "");
+            // Only the staging folder is mapped onto the install folder.
+            int temp = (Application.StartupPath + "\\Temp").Length;
+            string newpath = Application.StartupPath + path.Substring(temp);
             if (!Directory.Exists(newpath))
             {
                 Directory.CreateDirectory(newpath);
             }
             for (int i = 0; i < file.Length; i++)
             {
-                string name = file[i].Replace(@"\Temp", "");
+                string name = Application.StartupPath + file[i].Substring(temp);
                 // File.Move fails if the target exists, so the old file is deleted first.
                 if (File.Exists(name))
                     File.Delete(name);

@@ -101,13 +101,6 @@ namespace LibSysUd.Class
                 IProvider p = new OleDb(Login.Connectionstring);
                 if (p.Open())
                 {
-                    string strsql = "SELECT * FROM tblAppVersionInfo WHERE (dirSrc ='" + (dirSrc ?? "").Replace("'", "''") + "')";
-                    strsql = strsql + "AND (FileName ='" + (FileName ?? "").Replace("'", "''") + "')";
-                    DataTable dt = p.OpenTable(strsql, "tblAppVersionInfo");
-                    if (dt != null)
-                    {
-                        if (dt.Rows.Count > 0) return new CAppVersionInfo(Login, p, dt.Rows[0]);
-                    }
                     if (!p.CheckKey("name", "sysobjects", "tblAppVersionInfo", null))
                     {
                         p.OpenTransaction();
@@ -125,6 +118,13 @@ namespace LibSysUd.Class
                             p.Rollback();
                             p.Close();
                         }
+                    }
+                    string strsql = "SELECT * FROM tblAppVersionInfo WHERE (dirSrc ='" + (dirSrc ?? "").Replace("'", "''") + "')";
+                    strsql = strsql + "AND (FileName ='" + (FileName ?? "").Replace("'", "''") + "')";
+                    DataTable dt = p.OpenTable(strsql, "tblAppVersionInfo");
+                    if (dt != null)
+                    {
+                        if (dt.Rows.Count > 0) return new CAppVersionInfo(Login, p, dt.Rows[0]);
                     }
                     p.Close();
                 }

@@ -281,7 +281,7 @@ namespace LibSysUd.Class
                         if (!System.IO.Directory.Exists(dirOut + json.dirSrc))
                             System.IO.Directory.CreateDirectory(dirOut + json.dirSrc);
                         if (System.IO.File.Exists(dirOld + json.dirSrc + json.fileName))
-                            System.IO.File.Copy(dirOld + json.dirSrc + json.fileName, dirOut + json.dirSrc + json.fileName.Substring(0, json.fileName.LastIndexOf(".")) + ".jpg");
+                            System.IO.File.Copy(dirOld + json.dirSrc + json.fileName, dirOut + json.dirSrc + json.fileName.Substring(0, json.fileName.LastIndexOf(".")) + ".jpg", true);
                     }
                     if (CollectionOut.Count > 0)
                         ds.WriteXml(dirOut + AppVersionInfo);
@@ -317,7 +317,7 @@ namespace LibSysUd.Class
                     DateTime LastWrite = File.GetLastWriteTime(dirs[i]);
                     FileInfo fi = new FileInfo(dirs[i]);
                     FileVersionInfo FileVersion = FileVersionInfo.GetVersionInfo(dirs[i]);
-                    string name = dirs[i].Substring(dirs[i].LastIndexOf('\\') + 1);
+                    string name = Path.GetFileName(dirs[i]);
                     string namejpg = name.Substring(0, name.LastIndexOf("."));
                     CAppVersionInfo json = new CAppVersionInfo();
                     json.fileName = name;
@@ -352,7 +352,7 @@ namespace LibSysUd.Class
             }
             string[] dirs2 = Directory.GetDirectories(path);
             for (int i = 0; i < dirs2.Length; i++)
-                Import(ref dt, dirs2[i], dirOut, dirSrc + dirs2[i].Substring(dirs2[i].LastIndexOf('\\') + 1) + "/");
+                Import(ref dt, dirs2[i], dirOut, dirSrc + Path.GetFileName(dirs2[i]) + "/");
         }
         public static void AutoImport(string dirDay, string url)
         {
@@ -395,7 +395,7 @@ namespace LibSysUd.Class
                 {
                     FileInfo fi = new FileInfo(dirs[i]);
                     FileVersionInfo FileVersion = FileVersionInfo.GetVersionInfo(dirs[i]);
-                    string name = dirs[i].Substring(dirs[i].LastIndexOf('\\') + 1);
+                    string name = Path.GetFileName(dirs[i]);
                     string namejpg = name.Substring(0, name.LastIndexOf("."));
                     CAppVersionInfo json = new CAppVersionInfo(Login, dirSrc, name);
                     DateTime LastWrite = File.GetLastWriteTime(dirs[i]);
@@ -421,7 +421,7 @@ namespace LibSysUd.Class
             }
             string[] dirs2 = Directory.GetDirectories(path);
             for (int i = 0; i < dirs2.Length; i++)
-                Imports(dirDay, Login, dirs2[i], dirSrc + dirs2[i].Substring(dirs2[i].LastIndexOf('\\') + 1) + "/");
+                Imports(dirDay, Login, dirs2[i], dirSrc + Path.GetFileName(dirs2[i]) + "/");
         }
     }
 }

@@ -1,8 +1,5 @@
-using TalraTix.Connect;
-using TalraTix.Controls;
+using System;
 using TalraTix.Data;
-using TalraTix.Forms;
-using TalraTix.Function;
 using System.Windows.Forms;
 
 namespace TalraTix.Class
@@ -31,5 +28,31 @@ namespace TalraTix.Class
         void GetCollection(CLogin Login, CCollection Collection);
         void GetCollection(Class obj,CCollection Collection);
         void GetCollection(IProvider p, Class obj, CCollection Collection);
+    }
+
+    public abstract class AccDB : IDisposable
+    {
+        public abstract void FillComboBox(CLogin Login, ComboBox cmb, string extName);
+        public abstract Class GetClass(CLogin Login, IProvider p, object ObjId);
+        public abstract bool Save(IProvider p, Class obj);
+        public abstract bool Delete(IProvider p, Class obj);
+        public abstract void GetCollection(CLogin Login, IProvider p, CCollection Collection);
+        public abstract void GetCollection(IProvider p, Class obj, CCollection Collection);
+
+        public Class GetClass(CLogin Login, object ObjId)
+        {
+            IProvider p = new OleDb(Login.Connectionstring);
+            if (p.Open())
+            {
+                Class obj = GetClass(Login, p, ObjId);
+                p.Close();
+                return obj;
+            }
+            return null;
+        }
+
+        public void Dispose()
+        {
+        }
     }
 }

@@ -1,8 +1,4 @@
-using TalraTix.Connect;
-using TalraTix.Controls;
 using TalraTix.Data;
-using TalraTix.Forms;
-using TalraTix.Function;
 using System.Windows.Forms;
 
 namespace TalraTix.Class

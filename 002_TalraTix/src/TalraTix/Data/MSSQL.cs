@@ -218,6 +218,7 @@ namespace TalraTix.Data
                     SqlCommand sqlcmd = new SqlCommand();
                     sqlcmd.Connection = Conn;
                     sqlcmd.CommandText = strQuery;
+                    if ((dbTrans != null) && (dbTrans.Connection != null)) sqlcmd.Transaction = dbTrans;
                     sqlcmd.ExecuteNonQuery();
                     return true;
                 }
@@ -257,6 +258,7 @@ namespace TalraTix.Data
                     SqlCommand sqlcmd = new SqlCommand();
                     sqlcmd.Connection = Conn;
                     sqlcmd.CommandText = strQuery;
+                    if ((dbTrans != null) && (dbTrans.Connection != null)) sqlcmd.Transaction = dbTrans;
                     sqlcmd.CommandTimeout = timeout;
                     sqlcmd.ExecuteNonQuery();
                     return true;
@@ -298,6 +300,7 @@ namespace TalraTix.Data
             {
                 using (SqlDataAdapter dataAdapter = new SqlDataAdapter(strSQL, Conn))
                 {
+                    if ((dbTrans != null) && (dbTrans.Connection != null)) dataAdapter.SelectCommand.Transaction = dbTrans;
                     DataSet dt = new DataSet();
                     dataAdapter.Fill(dt);
 
@@ -324,6 +327,8 @@ namespace TalraTix.Data
                 {
                     using (SqlDataAdapter dataadapter = new SqlDataAdapter(strSQL, Conn))
                     {
+                        if ((dbTrans != null) && (dbTrans.Connection != null)) dataadapter.SelectCommand.Transaction = dbTrans;
+                        SqlCommandBuilder dbCmdBuilder = new SqlCommandBuilder(dataadapter);
                         dataadapter.Update(dt);
                     }
                     dt.AcceptChanges();
