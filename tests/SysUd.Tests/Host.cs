@@ -3,8 +3,6 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
-
 namespace SysUd.Tests
 {
     // Folders and child processes for the tests: jobs that work beside their program run in a
