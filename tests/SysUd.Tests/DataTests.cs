@@ -9,6 +9,7 @@ namespace SysUd.Tests
     // J12 and J13: version rows and the OleDb provider, on a fresh database file.
     public class DataTests
     {
+        const string SmallTable = "CREATE TABLE t (id int PRIMARY KEY, name nvarchar(10))";
         string connection = "Data Source=" + Host.NewDir() + "/versions.db";
 
         IProvider Open(string table)
@@ -83,7 +84,7 @@ namespace SysUd.Tests
         [Fact]
         public void InitIDKeyFollowsTheLargestKey()
         {
-            IProvider p = Open("CREATE TABLE t (id int PRIMARY KEY, name nvarchar(10))");
+            IProvider p = Open(SmallTable);
             Assert.Equal(1, p.InitIDKey("id", "t", null));
 
             p.ExecuteNonQuery("INSERT INTO t VALUES (5, 'a')");
@@ -98,7 +99,7 @@ namespace SysUd.Tests
         [Fact]
         public void CheckKeyFindsRowsAndTables()
         {
-            IProvider p = Open("CREATE TABLE t (id int PRIMARY KEY, name nvarchar(10))");
+            IProvider p = Open(SmallTable);
             p.ExecuteNonQuery("INSERT INTO t VALUES (5, 'a')");
 
             Assert.True(p.CheckKey("id:name", "t", "5:a", null));
@@ -111,7 +112,7 @@ namespace SysUd.Tests
         [Fact]
         public void TransactionsCommitOrLeaveNoRow()
         {
-            IProvider p = Open("CREATE TABLE t (id int PRIMARY KEY, name nvarchar(10))");
+            IProvider p = Open(SmallTable);
             Assert.True(p.OpenTransaction());
             p.ExecuteNonQuery("INSERT INTO t VALUES (1, 'a')");
             p.Rollback();
@@ -132,7 +133,7 @@ namespace SysUd.Tests
         [Fact]
         public void UpdateTableInsertsThenUpdates()
         {
-            IProvider p = Open("CREATE TABLE t (id int PRIMARY KEY, name nvarchar(10))");
+            IProvider p = Open(SmallTable);
             DataTable dt = p.OpenTable("SELECT * FROM t", "t");
             dt.Rows.Add(1, "a");
             Assert.True(p.UpdateTable("t", dt));
