@@ -32,16 +32,21 @@ namespace sysud.sysud
                 Process[] ps = Process.GetProcesses();
                 for (int i = 0; i < ps.Length; i++)
                 {
-                    // Only the process of AppName.exe itself is ended, whatever the case of its name.
-                    if ((AppName != "") && ps[i].ProcessName.Equals(AppName, StringComparison.OrdinalIgnoreCase))
+                    // A process that has exited or cannot be ended is passed over; the staged update stays.
+                    try
                     {
-                        ps[i].Kill();
-                    }
+                        // Only the process of AppName.exe itself is ended, whatever the case of its name.
+                        if ((AppName != "") && ps[i].ProcessName.Equals(AppName, StringComparison.OrdinalIgnoreCase))
+                        {
+                            ps[i].Kill();
+                        }
 
-                    if ((ps[i].ProcessName.IndexOf("uRestaurant") >= 0))
-                    {
-                        ps[i].Kill();
+                        if ((ps[i].ProcessName.IndexOf("uRestaurant") >= 0))
+                        {
+                            ps[i].Kill();
+                        }
                     }
+                    catch (Exception) { }
                 }
 
             }
@@ -98,7 +103,8 @@ namespace sysud.sysud
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
-                if (Directory.Exists(Application.StartupPath + "\\Temp"))
+                // Only an emptied tree is removed: staged files that were not moved stay for the next run.
+                if (Directory.Exists(Application.StartupPath + "\\Temp") && Directory.GetFiles(Application.StartupPath + "\\Temp", "*", SearchOption.AllDirectories).Length == 0)
                 {
                     Directory.Delete(Application.StartupPath + "\\Temp", true);
                 }

@@ -93,6 +93,8 @@ namespace SysUd.Tests
             DataTable dtIn = p.OpenTable("SELECT * FROM t", "t");
             dtIn.Rows.Add(9, "b");
             Assert.Equal(10, p.InitIDKey("id", "t", dtIn));
+            dtIn.Rows.Add(null, "c");
+            Assert.Equal(10, p.InitIDKey("id", "t", dtIn));
             p.Close();
         }
 
@@ -106,13 +108,20 @@ namespace SysUd.Tests
             Assert.False(p.CheckKey("id:name", "t", "5:b", null));
             Assert.True(p.CheckKey("name", "sysobjects", "t", null));
             Assert.False(p.CheckKey("name", "sysobjects", "tblAppVersionInfo", null));
+            DataTable dtIn = p.OpenTable("SELECT * FROM t", "t");
+            dtIn.Rows.Add(6, "c");
+            Assert.True(p.CheckKey("id:name", "t", "6:c", dtIn));
             p.Close();
+            Assert.False(p.CheckKey("id", "t", "5", null));
         }
 
         [Fact]
         public void TransactionsCommitOrLeaveNoRow()
         {
             IProvider p = Open(SmallTable);
+            Assert.True(p.OpenTransaction());
+            p.ExecuteNonQuery("INSERT INTO t VALUES (1, 'a')");
+            p.Rollback();
             Assert.True(p.OpenTransaction());
             p.ExecuteNonQuery("INSERT INTO t VALUES (1, 'a')");
             p.Rollback();
@@ -128,6 +137,15 @@ namespace SysUd.Tests
             Assert.True(p.Open());
             Assert.Equal(1, p.OpenTable("SELECT * FROM t", "t").Rows.Count);
             p.Close();
+
+            OleDb disposed = new OleDb(connection);
+            using (disposed)
+            {
+                disposed.Open();
+                disposed.OpenTransaction();
+                disposed.ExecuteNonQuery("INSERT INTO t VALUES (3, 'c')");
+            }
+            Assert.Equal(ConnectionState.Closed, disposed.Conn.State);
         }
 
         [Fact]

@@ -35,6 +35,24 @@ namespace SysUd.Tests
         }
 
         [Fact]
+        public void AFailedMoveKeepsTheStagedFilesNotYetMoved()
+        {
+            string dir = Host.App("sysud.exe");
+            Directory.CreateDirectory(dir + "/data.txt");
+            Host.Write(dir + "/Temp/data.txt", "new", Host.New);
+            Host.Write(dir + "/Temp/sub/lib.txt", "lib", Host.New);
+
+            // Answers the MessageBox that reports the failed move.
+            using (Process ok = Process.Start("xdotool", "search --sync --onlyvisible --name ^OK$ mousemove --window %1 5 5 click 1"))
+            {
+                Host.Run(dir + "/sysud.exe", "/l=" + UniqueName(), null, true);
+                if (!ok.HasExited) ok.Kill();
+            }
+
+            Assert.Equal("lib", File.ReadAllText(dir + "/Temp/sub/lib.txt"));
+        }
+
+        [Fact]
         public void BareLLeavesTheStagedUpdateAsItWas()
         {
             string dir = Host.App("sysud.exe");

@@ -88,6 +88,17 @@ namespace SysUd.Tests
             Assert.Equal("v2", File.ReadAllText(app + "/Temp/a.txt"));
             Assert.Equal("b", File.ReadAllText(app + "/Temp/sub/b.txt"));
             Assert.Equal(Host.New, Convert.ToDateTime(Host.Row(Host.Manifest(app), "a.txt")["lastUpdate"]));
+
+            // No manifest yet beside the program: what it lacks is fetched.
+            string fresh = Host.ChildApp();
+            Assert.Contains("EventNewVersion", Host.RunChild(fresh, "AutoUpdate Child " + site));
+            Assert.Equal("b", File.ReadAllText(fresh + "/Temp/sub/b.txt"));
+
+            // A file that fails to download leaves the manifest as it was, so it is fetched again.
+            string failed = InstalledApp();
+            File.Delete(site + "/sub/b.jpg");
+            Assert.DoesNotContain("EventNewVersion", Host.RunChild(failed, "AutoUpdate Child " + site));
+            Assert.Equal(Host.Old, Convert.ToDateTime(Host.Row(Host.Manifest(failed), "a.txt")["lastUpdate"]));
         }
 
         [Fact]
@@ -98,6 +109,7 @@ namespace SysUd.Tests
             {
                 string app = Host.ChildApp();
                 Host.Write(app + "/a.txt", "v1", Host.Old);
+                Host.Write(app + "/Temp/old.txt", "old", Host.Old);
 
                 // Without a display the question's MessageBox throws, once Temp/ is staged.
                 Host.RunChild(app, job + " Child " + site);
@@ -105,6 +117,12 @@ namespace SysUd.Tests
                 Assert.Equal("v2", File.ReadAllText(app + "/Temp/a.txt"));
                 Assert.Equal("b", File.ReadAllText(app + "/Temp/sub/b.txt"));
             }
+
+            // A file that fails to download stages nothing.
+            File.Delete(site + "/sub/b.jpg");
+            string failed = Host.ChildApp();
+            Host.RunChild(failed, "Update Child " + site);
+            Assert.False(Directory.Exists(failed + "/Temp"));
         }
 
         [Fact]
@@ -113,20 +131,24 @@ namespace SysUd.Tests
             string app = Host.ChildApp();
             Host.Write(app + "/a.txt", "v2", Host.New);
             Host.Write(app + "/b.txt", "b", Host.Old);
+            Host.Write(app + "/c.txt", "c", Host.New);
             DataTable dt = new DataTable("tblAppVersionInfo");
             foreach (string column in new[] { "fileName", "dirSrc", "urlSrc", "lastUpdate" }) dt.Columns.Add(column);
             dt.Rows.Add("a.txt", "/", "/day/a.jpg", Host.Old);
             dt.Rows.Add("b.txt", "/", "/day/b.jpg", Host.Old);
+            dt.Rows.Add("c.txt", "", "c.jpg", Host.Old);
             DataSet ds = new DataSet();
             ds.Tables.Add(dt);
             string site = Host.NewDir();
             ds.WriteXml(site + "/AppVersionInfo.XML");
             string work = Host.NewDir();
+            Host.Write(work + "/D:/day/a.jpg", "v1", Host.Old);
 
             Host.RunChild(app, "AutoImport day " + site, work);
 
             Assert.Equal("v2", File.ReadAllText(work + "/D:/day/a.jpg"));
             Assert.False(File.Exists(work + "/D:/day/b.jpg"));
+            Assert.Equal("c", File.ReadAllText(work + "/D:/c.jpg"));
         }
     }
 }

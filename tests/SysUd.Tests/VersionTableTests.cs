@@ -51,6 +51,7 @@ namespace SysUd.Tests
         {
             FirstGetClass();
             Host.Write(app + "/a.txt", "a2", Host.New);
+            Host.Write(work + "/D:/day2/a.jpg", "a", Host.Old);
 
             Host.RunChild(app, "Imports day2", work);
 

@@ -99,8 +99,11 @@ namespace LibSysUd.Class
                     if (json.Download(url))
                     {
                     }
+                    else return false;
                     total1+=json.fileSize;
                 }
+                if (Directory.Exists(Application.StartupPath + "\\Temp"))
+                    Directory.Delete(Application.StartupPath + "\\Temp", true);
                 System.IO.Directory.Move(Application.StartupPath + "\\Download", Application.StartupPath + "\\Temp");
                 if (MessageBox.Show("Đã có phiên bản cập nhật mới của phần mềm, bạn có muốn cập nhật ngay hay không?", "Thông báo", MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk) == System.Windows.Forms.DialogResult.Yes)
                 {
@@ -109,6 +112,7 @@ namespace LibSysUd.Class
                     p.StartInfo.Arguments = "/L=" + ApplicationName;
                     p.Start();
                 }
+                return true;
             }
             catch { }
             return false;
@@ -133,11 +137,12 @@ namespace LibSysUd.Class
                     ds1.ReadXml(Application.StartupPath + "\\" + AppVersionInfo);
                 CCollection CollectionOld = new CCollection();
 
-                foreach (DataRow dr in ds1.Tables[0].Rows)
-                {
-                    CAppVersionInfo Item = new CAppVersionInfo(null, null, dr);
-                    CollectionOld.Add(Item);
-                }
+                if (ds1.Tables.Count > 0)
+                    foreach (DataRow dr in ds1.Tables[0].Rows)
+                    {
+                        CAppVersionInfo Item = new CAppVersionInfo(null, null, dr);
+                        CollectionOld.Add(Item);
+                    }
                 num = 0;
                 total = 0;
                 for (int i = 0; i < CollectionSRC.Count; i++)
@@ -161,6 +166,7 @@ namespace LibSysUd.Class
                     }
                     else
                     {
+                        return;
                     }
                 }
                 if (num > 0)
@@ -218,6 +224,8 @@ namespace LibSysUd.Class
                 }
                 if (flag)
                 {
+                    if (Directory.Exists(Application.StartupPath + "\\Temp"))
+                        Directory.Delete(Application.StartupPath + "\\Temp", true);
                     System.IO.Directory.Move(Application.StartupPath + "\\Download", Application.StartupPath + "\\Temp");
                     if (MessageBox.Show("Đã có sự thay đổi về phiên bản phần mềm, bạn có muốn khởi động lại hệ thống để được cập nhật hay không?", "Thông báo", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == System.Windows.Forms.DialogResult.Yes)
                     {
@@ -380,8 +388,8 @@ namespace LibSysUd.Class
                     CAppVersionInfo json = (CAppVersionInfo)CollectionOut[i];
                     if (!System.IO.Directory.Exists(@"D:/" + dirDay + json.dirSrc))
                         System.IO.Directory.CreateDirectory(@"D:/" + dirDay + json.dirSrc);
-                    if (System.IO.File.Exists(Application.StartupPath + json.dirSrc + json.fileName))
-                        System.IO.File.Copy(Application.StartupPath + json.dirSrc + json.fileName, "D:/" + json.urlSrc);
+                    if (System.IO.File.Exists(Application.StartupPath + @"\" + json.dirSrc + json.fileName))
+                        System.IO.File.Copy(Application.StartupPath + @"\" + json.dirSrc + json.fileName, "D:/" + json.urlSrc, true);
                 }
             }
             catch { }
@@ -410,7 +418,7 @@ namespace LibSysUd.Class
                         {
                             if (!Directory.Exists(@"D:/" + dirDay + dirSrc))
                                 Directory.CreateDirectory(@"D:/" + dirDay + dirSrc);
-                            File.Copy(dirs[i], "D:/" + json.urlSrc);
+                            File.Copy(dirs[i], "D:/" + json.urlSrc, true);
                         }
                     }
                 }

@@ -86,6 +86,7 @@ namespace TalraTix.Data
                 // and unmanaged resources.
                 if (disposing)
                 {
+                    Close();
                 }
                 // Note disposing has been done.
                 disposed = true;
@@ -124,7 +125,7 @@ namespace TalraTix.Data
         {
             try
             {
-                if (dbTrans == null)
+                if ((dbTrans == null) || (dbTrans.Connection == null))
                 {
                     dbTrans = Conn.BeginTransaction();
                 }
@@ -258,7 +259,7 @@ namespace TalraTix.Data
                     {
                         string s = dr[Field].ToString();
                         if (s.IndexOf(".") > 0) s = s.Substring(0, s.IndexOf("."));
-                        if (Convert.ToInt32(strID == "" ? "0" : strID) < Convert.ToInt32(s)) strID = s;
+                        if (Convert.ToInt32(strID == "" ? "0" : strID) < Convert.ToInt32(s == "" ? "0" : s)) strID = s;
                     }
                 }
             }
@@ -280,19 +281,20 @@ namespace TalraTix.Data
                 }
             }
             DataTable tbl = OpenTable(sSQL, sTable);
-            if (tbl.Rows.Count > 0) return true;
+            if ((tbl != null) && (tbl.Rows.Count > 0)) return true;
             else if (dtIn != null)
             {
                 foreach (DataRow dr in dtIn.Rows)
                 {
                     if (dr.RowState != DataRowState.Deleted)
                     {
+                        bool found = true;
                         for (int i = 0; i < a1.Length; i++)
                         {
                             string s = dr[a1[i]].ToString();
-                            if (!s.Equals(a2[i])) return false;
+                            if (!s.Equals(a2[i])) found = false;
                         }
-                        return true;
+                        if (found) return true;
                     }
                 }
                 return false;
