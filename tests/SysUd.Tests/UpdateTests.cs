@@ -74,6 +74,8 @@ namespace SysUd.Tests
             string app = InstalledApp();
             Assert.Equal("True", Host.RunChild(app, "CheckUpdate " + NewVersionSite()).Trim());
             Assert.Equal("False", Host.RunChild(app, "CheckUpdate " + Site(app)).Trim());
+            // No manifest yet beside the program: what it lacks is new.
+            Assert.Equal("True", Host.RunChild(Host.ChildApp(), "CheckUpdate " + NewVersionSite()).Trim());
         }
 
         [Fact]

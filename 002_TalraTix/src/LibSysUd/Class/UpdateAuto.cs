@@ -45,14 +45,16 @@ namespace LibSysUd.Class
                 }
                
                 DataSet ds1 = new DataSet();
-                ds1.ReadXml(Application.StartupPath + "\\" + AppVersionInfo);
+                if (System.IO.File.Exists(Application.StartupPath + "\\" + AppVersionInfo))
+                    ds1.ReadXml(Application.StartupPath + "\\" + AppVersionInfo);
                 CCollection CollectionOld = new CCollection();
 
-                foreach (DataRow dr in ds1.Tables[0].Rows)
-                {
-                    CAppVersionInfo Item = new CAppVersionInfo(null, null, dr);
-                    CollectionOld.Add(Item);
-                }
+                if (ds1.Tables.Count > 0)
+                    foreach (DataRow dr in ds1.Tables[0].Rows)
+                    {
+                        CAppVersionInfo Item = new CAppVersionInfo(null, null, dr);
+                        CollectionOld.Add(Item);
+                    }
                 for (int i = 0; i < CollectionSRC.Count; i++)
                 {
                     CAppVersionInfo json = (CAppVersionInfo)CollectionSRC[i];
