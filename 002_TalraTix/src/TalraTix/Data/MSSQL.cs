@@ -106,6 +106,7 @@ namespace TalraTix.Data
 
             try
             {
+                Close();
                 Conn = new SqlConnection(ConnectionString);
                 SqlCommand sqlcmd = new SqlCommand();
                 sqlcmd.Connection = Conn;

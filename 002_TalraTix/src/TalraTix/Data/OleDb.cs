@@ -101,6 +101,7 @@ namespace TalraTix.Data
 
             try
             {
+                Close();
                 Conn = new OleDbConnection(ConnectionString);
                 Conn.Open();
                 return true;
@@ -158,9 +159,14 @@ namespace TalraTix.Data
                     cmd = new OleDbCommand(strQuery, Conn);
                 cmd.Connection = Conn;
                 cmd.CommandTimeout = 60;
-                int res = cmd.ExecuteNonQuery();
-
-                if (cmd != null) cmd.Dispose();
+                try
+                {
+                    int res = cmd.ExecuteNonQuery();
+                }
+                finally
+                {
+                    if (cmd != null) cmd.Dispose();
+                }
                 return true;
             }
             else return false;
@@ -176,9 +182,14 @@ namespace TalraTix.Data
                     cmd = new OleDbCommand(strQuery, Conn);
                 cmd.Connection = Conn;
                 cmd.CommandTimeout = timeout;
-                int res = cmd.ExecuteNonQuery();
-
-                if (cmd != null) cmd.Dispose();
+                try
+                {
+                    int res = cmd.ExecuteNonQuery();
+                }
+                finally
+                {
+                    if (cmd != null) cmd.Dispose();
+                }
                 return true;
             }
             else return false;
