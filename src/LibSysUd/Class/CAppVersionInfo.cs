@@ -357,10 +357,10 @@ namespace LibSysUd.Class
             if (!System.IO.File.Exists(filepath)) return true;
             for (int i = 0; i < Collection.Count; i++)
             {
-                CAppVersionInfo dr = (CAppVersionInfo)Collection[i];
-                if ((string)dr.dirSrc==dirSrc && (string)dr.fileName==fileName)
+                CAppVersionInfo item = (CAppVersionInfo)Collection[i];
+                if (item.dirSrc==dirSrc && item.fileName==fileName)
                 {
-                    DateTime t1 = dr.lastUpdate;
+                    DateTime t1 = item.lastUpdate;
                     if ((t1.Year != lastUpdate.Year) || (t1.Month != lastUpdate.Month) ||
                         (t1.Day != lastUpdate.Day) || (t1.Hour != lastUpdate.Hour) ||
                         (t1.Minute != lastUpdate.Minute))

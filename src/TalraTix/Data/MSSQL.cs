@@ -108,8 +108,6 @@ namespace TalraTix.Data
             {
                 Close();
                 Conn = new SqlConnection(ConnectionString);
-                SqlCommand sqlcmd = new SqlCommand();
-                sqlcmd.Connection = Conn;
                 Conn.Open();
                 return true;
             }

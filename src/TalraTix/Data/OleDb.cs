@@ -161,7 +161,7 @@ namespace TalraTix.Data
                 cmd.CommandTimeout = 60;
                 try
                 {
-                    int res = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
                 }
                 finally
                 {
@@ -184,7 +184,7 @@ namespace TalraTix.Data
                 cmd.CommandTimeout = timeout;
                 try
                 {
-                    int res = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
                 }
                 finally
                 {
@@ -239,7 +239,7 @@ namespace TalraTix.Data
                     dbAdapter.SelectCommand = new OleDbCommand(strSQL, Conn);
                 }
                 OleDbCommandBuilder dbCmdBuilder = new OleDbCommandBuilder(dbAdapter);
-                int r= dbAdapter.Update(dt);
+                dbAdapter.Update(dt);
                 if (dbCmdBuilder != null) dbCmdBuilder.Dispose();
                 if (dbAdapter != null) dbAdapter.Dispose();
                 dt.AcceptChanges();
