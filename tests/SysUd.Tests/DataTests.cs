@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SysUd.Tests
 {
-    // J12 and J13: version rows and the OleDb provider, on a fresh database file.
+    // Version rows and the OleDb provider, on a fresh database file.
     public class DataTests
     {
         const string SmallTable = "CREATE TABLE t (id int PRIMARY KEY, name nvarchar(10))";

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SysUd.Tests
 {
-    // J1: sysud.exe started as the updater starts it, in an install folder of its own.
+    // sysud.exe started as the updater starts it, in an install folder of its own.
     public class SysudTests
     {
         // A process name that nothing else on the machine carries (short enough for /proc's 15).

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SysUd.Tests
 {
-    // J2 to J7: an update site published from a folder, and the programs that update from it.
+    // An update site published from a folder, and the programs that update from it.
     public class UpdateTests
     {
         // Publishes dir as a new site; the first publish does not depend on the program's folder.

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace SysUd.Tests
 {
-    // J8 to J11: the version table of a program, kept in versions.db beside it.
+    // The version table of a program, kept in versions.db beside it.
     public class VersionTableTests
     {
         string app = Host.ChildApp();
