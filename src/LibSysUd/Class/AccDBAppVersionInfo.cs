@@ -135,9 +135,9 @@ namespace LibSysUd.Class
         ////** Save */
         public override bool Save(IProvider p, Class obj)
         {
-            CAppVersionInfo json = (CAppVersionInfo)obj;
-            string strsql = "SELECT * FROM tblAppVersionInfo WHERE (dirSrc ='" + (json.dirSrc ?? "").Replace("'", "''") + "')";
-            strsql = strsql + "AND (FileName ='" + (json.fileName ?? "").Replace("'", "''") + "')";
+            CAppVersionInfo info = (CAppVersionInfo)obj;
+            string strsql = "SELECT * FROM tblAppVersionInfo WHERE (dirSrc ='" + (info.dirSrc ?? "").Replace("'", "''") + "')";
+            strsql = strsql + "AND (FileName ='" + (info.fileName ?? "").Replace("'", "''") + "')";
             DataTable dt = p.OpenTable(strsql, "tblAppVersionInfo");
             if (dt != null)
             {
@@ -148,20 +148,20 @@ namespace LibSysUd.Class
                 }
                 else
                 {
-                    json.AppVersionInfoId = Convert.ToInt32(p.InitIDKey("AppVersionInfoId", "tblAppVersionInfo", null));
+                    info.AppVersionInfoId = Convert.ToInt32(p.InitIDKey("AppVersionInfoId", "tblAppVersionInfo", null));
                     dr = dt.NewRow();
                     dt.Rows.Add(dr);
                 }
 
-                dr["AppVersionInfoId"] = json.AppVersionInfoId;
-                dr["AppVersionInfoName"] = json.AppVersionInfoName;
-                dr["urlSrc"] = json.urlSrc;
-                dr["dirSrc"] = json.dirSrc;
-                dr["fileName"] = json.fileName;
-                dr["fileSize"] = json.fileSize;
-                dr["resetDownload"] = json.resetDownload;
-                dr["lastUpdate"] = json.lastUpdate;
-                dr["description"] = json.description;
+                dr["AppVersionInfoId"] = info.AppVersionInfoId;
+                dr["AppVersionInfoName"] = info.AppVersionInfoName;
+                dr["urlSrc"] = info.urlSrc;
+                dr["dirSrc"] = info.dirSrc;
+                dr["fileName"] = info.fileName;
+                dr["fileSize"] = info.fileSize;
+                dr["resetDownload"] = info.resetDownload;
+                dr["lastUpdate"] = info.lastUpdate;
+                dr["description"] = info.description;
                 if (!p.UpdateTable("tblAppVersionInfo", dt))
                     return false;
                 else

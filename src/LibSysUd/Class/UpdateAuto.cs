@@ -57,8 +57,8 @@ namespace LibSysUd.Class
                     }
                 for (int i = 0; i < CollectionSRC.Count; i++)
                 {
-                    CAppVersionInfo json = (CAppVersionInfo)CollectionSRC[i];
-                    if (json.CheckNew(CollectionOld))
+                    CAppVersionInfo info = (CAppVersionInfo)CollectionSRC[i];
+                    if (info.CheckNew(CollectionOld))
                     {
                         return true;
                     }
@@ -86,23 +86,23 @@ namespace LibSysUd.Class
                 double total = 0;
                 for (int i = 0; i < CollectionSRC.Count; i++)
                 {
-                    CAppVersionInfo json = (CAppVersionInfo)CollectionSRC[i];
-                    if (json.CheckNew(json.lastUpdate))
+                    CAppVersionInfo info = (CAppVersionInfo)CollectionSRC[i];
+                    if (info.CheckNew(info.lastUpdate))
                     {
-                        total += json.fileSize;
-                        CollectionOut.Add(json);
+                        total += info.fileSize;
+                        CollectionOut.Add(info);
                     }
                 }
                 for (int i = 0; i < CollectionOut.Count; i++)
                 {
                     double percent = (double)(100 * total1) / (double)total;
-                    CAppVersionInfo json = (CAppVersionInfo)CollectionOut[i];
+                    CAppVersionInfo info = (CAppVersionInfo)CollectionOut[i];
                     if (EventDownloading != null) EventDownloading("Đang cập nhật ... (" + Math.Round(percent) + " %)");
-                    if (json.Download(url))
+                    if (info.Download(url))
                     {
                     }
                     else return false;
-                    total1+=json.fileSize;
+                    total1+=info.fileSize;
                 }
                 if (Directory.Exists(Application.StartupPath + "\\Temp"))
                     Directory.Delete(Application.StartupPath + "\\Temp", true);
@@ -149,22 +149,22 @@ namespace LibSysUd.Class
                 total = 0;
                 for (int i = 0; i < CollectionSRC.Count; i++)
                 {
-                    CAppVersionInfo json = (CAppVersionInfo)CollectionSRC[i];
-                    if (json.CheckNew(CollectionOld))
+                    CAppVersionInfo info = (CAppVersionInfo)CollectionSRC[i];
+                    if (info.CheckNew(CollectionOld))
                     {
-                        total += (long)json.fileSize;
-                        CollectionOut.Add(json);
+                        total += (long)info.fileSize;
+                        CollectionOut.Add(info);
                     }
                 }
                 for (int i = 0; i < CollectionOut.Count; i++)
                 {
                     double percent = 100 * num / total;
-                    CAppVersionInfo json = (CAppVersionInfo)CollectionOut[i];
-                    json.DownloadProgressChanged += new CAppVersionInfo.OnDownloadProgressChanged(o_DownloadProgressChanged);
+                    CAppVersionInfo info = (CAppVersionInfo)CollectionOut[i];
+                    info.DownloadProgressChanged += new CAppVersionInfo.OnDownloadProgressChanged(o_DownloadProgressChanged);
                     if (EventDownloading != null) EventDownloading("Đang cập nhật ... (" + Math.Round(percent) + " %)");
-                    if (json.Download(url))
+                    if (info.Download(url))
                     {
-                        num += (long)json.fileSize;
+                        num += (long)info.fileSize;
                     }
                     else
                     {
@@ -207,19 +207,19 @@ namespace LibSysUd.Class
                 total = 0;
                 for (int i = 0; i < CollectionSRC.Count; i++)
                 {
-                    CAppVersionInfo json = (CAppVersionInfo)CollectionSRC[i];
-                    if (json.CheckNew(json.lastUpdate))
+                    CAppVersionInfo info = (CAppVersionInfo)CollectionSRC[i];
+                    if (info.CheckNew(info.lastUpdate))
                     {
-                        total += (long)json.fileSize;
-                        CollectionOut.Add(json);
+                        total += (long)info.fileSize;
+                        CollectionOut.Add(info);
                     }
                 }
                 bool flag = true;
                 for (int i = 0; i < CollectionOut.Count; i++)
                 {
-                    CAppVersionInfo json = (CAppVersionInfo)CollectionOut[i];
-                    json.DownloadProgressChanged += new CAppVersionInfo.OnDownloadProgressChanged(o_DownloadProgressChanged);
-                    if (json.Download(url))
+                    CAppVersionInfo info = (CAppVersionInfo)CollectionOut[i];
+                    info.DownloadProgressChanged += new CAppVersionInfo.OnDownloadProgressChanged(o_DownloadProgressChanged);
+                    if (info.Download(url))
                     {
                     }
                     else flag = false;
@@ -269,29 +269,29 @@ namespace LibSysUd.Class
                     }
                     for (int i = 0; i < CollectionSRC.Count; i++)
                     {
-                        CAppVersionInfo json = (CAppVersionInfo)CollectionSRC[i];
-                        if (json.CheckNew(json.lastUpdate))
+                        CAppVersionInfo info = (CAppVersionInfo)CollectionSRC[i];
+                        if (info.CheckNew(info.lastUpdate))
                         {
-                            string url = dirOld + json.dirSrc + json.fileName;
-                            json.drOld["AppVersionInfoId"] = json.AppVersionInfoId;
-                            json.drOld["AppVersionInfoName"] = json.AppVersionInfoName;
-                            json.drOld["urlSrc"] = json.urlSrc;
-                            json.drOld["dirSrc"] = json.dirSrc;
-                            json.drOld["fileName"] = json.fileName;
-                            json.drOld["fileSize"] = json.fileSize;
-                            json.drOld["resetDownload"] = json.resetDownload;
-                            json.drOld["lastUpdate"] = System.IO.File.GetLastWriteTime(url);
-                            json.drOld["description"] = json.description;
-                            CollectionOut.Add(json);
+                            string url = dirOld + info.dirSrc + info.fileName;
+                            info.drOld["AppVersionInfoId"] = info.AppVersionInfoId;
+                            info.drOld["AppVersionInfoName"] = info.AppVersionInfoName;
+                            info.drOld["urlSrc"] = info.urlSrc;
+                            info.drOld["dirSrc"] = info.dirSrc;
+                            info.drOld["fileName"] = info.fileName;
+                            info.drOld["fileSize"] = info.fileSize;
+                            info.drOld["resetDownload"] = info.resetDownload;
+                            info.drOld["lastUpdate"] = System.IO.File.GetLastWriteTime(url);
+                            info.drOld["description"] = info.description;
+                            CollectionOut.Add(info);
                         }
                     }
                     for (int i = 0; i < CollectionOut.Count; i++)
                     {
-                        CAppVersionInfo json = (CAppVersionInfo)CollectionOut[i];
-                        if (!System.IO.Directory.Exists(dirOut + json.dirSrc))
-                            System.IO.Directory.CreateDirectory(dirOut + json.dirSrc);
-                        if (System.IO.File.Exists(dirOld + json.dirSrc + json.fileName))
-                            System.IO.File.Copy(dirOld + json.dirSrc + json.fileName, dirOut + json.dirSrc + json.fileName.Substring(0, json.fileName.LastIndexOf(".")) + ".jpg", true);
+                        CAppVersionInfo info = (CAppVersionInfo)CollectionOut[i];
+                        if (!System.IO.Directory.Exists(dirOut + info.dirSrc))
+                            System.IO.Directory.CreateDirectory(dirOut + info.dirSrc);
+                        if (System.IO.File.Exists(dirOld + info.dirSrc + info.fileName))
+                            System.IO.File.Copy(dirOld + info.dirSrc + info.fileName, dirOut + info.dirSrc + info.fileName.Substring(0, info.fileName.LastIndexOf(".")) + ".jpg", true);
                     }
                     if (CollectionOut.Count > 0)
                         ds.WriteXml(dirOut + AppVersionInfo);
@@ -319,37 +319,37 @@ namespace LibSysUd.Class
 
         public static void Import(ref DataTable dt, string path, string dirOut, string dirSrc)
         {
-            string[] dirs = Directory.GetFiles(path);
-            for (int i = 0; i < dirs.Length; i++)
+            string[] files = Directory.GetFiles(path);
+            for (int i = 0; i < files.Length; i++)
             {
                 try
                 {
-                    DateTime LastWrite = File.GetLastWriteTime(dirs[i]);
-                    FileInfo fi = new FileInfo(dirs[i]);
-                    FileVersionInfo FileVersion = FileVersionInfo.GetVersionInfo(dirs[i]);
-                    string name = Path.GetFileName(dirs[i]);
+                    DateTime LastWrite = File.GetLastWriteTime(files[i]);
+                    FileInfo fi = new FileInfo(files[i]);
+                    FileVersionInfo FileVersion = FileVersionInfo.GetVersionInfo(files[i]);
+                    string name = Path.GetFileName(files[i]);
                     string namejpg = name.Substring(0, name.LastIndexOf("."));
-                    CAppVersionInfo json = new CAppVersionInfo();
-                    json.fileName = name;
-                    json.urlSrc = dirSrc + namejpg + ".jpg";
-                    json.dirSrc = dirSrc;
-                    json.lastUpdate = LastWrite;
-                    json.fileSize = fi.Length;
-                    if (json.fileName.IndexOf("AppVersionInfo") < 0 && json.fileName.IndexOf("Test") < 0 && json.fileName.IndexOf("Import") < 0 && json.fileName.IndexOf("sysud") < 0 && json.fileName.IndexOf("ErrorLog") < 0)
+                    CAppVersionInfo info = new CAppVersionInfo();
+                    info.fileName = name;
+                    info.urlSrc = dirSrc + namejpg + ".jpg";
+                    info.dirSrc = dirSrc;
+                    info.lastUpdate = LastWrite;
+                    info.fileSize = fi.Length;
+                    if (info.fileName.IndexOf("AppVersionInfo") < 0 && info.fileName.IndexOf("Test") < 0 && info.fileName.IndexOf("Import") < 0 && info.fileName.IndexOf("sysud") < 0 && info.fileName.IndexOf("ErrorLog") < 0)
                     {
                         if (!Directory.Exists(dirOut + dirSrc))
                             Directory.CreateDirectory(dirOut + dirSrc);
-                        File.Copy(dirs[i], dirOut + json.urlSrc, true);
+                        File.Copy(files[i], dirOut + info.urlSrc, true);
                         DataRow dr = dt.NewRow();
-                        dr["AppVersionInfoId"] = json.AppVersionInfoId;
-                        dr["AppVersionInfoName"] = json.AppVersionInfoName;
-                        dr["urlSrc"] = json.urlSrc;
-                        dr["dirSrc"] = json.dirSrc;
-                        dr["fileName"] = json.fileName;
-                        dr["fileSize"] = json.fileSize;
-                        dr["resetDownload"] = json.resetDownload;
+                        dr["AppVersionInfoId"] = info.AppVersionInfoId;
+                        dr["AppVersionInfoName"] = info.AppVersionInfoName;
+                        dr["urlSrc"] = info.urlSrc;
+                        dr["dirSrc"] = info.dirSrc;
+                        dr["fileName"] = info.fileName;
+                        dr["fileSize"] = info.fileSize;
+                        dr["resetDownload"] = info.resetDownload;
                         dr["lastUpdate"] = LastWrite;
-                        dr["description"] = json.description;
+                        dr["description"] = info.description;
                         dt.Rows.Add(dr);
                         
                     }
@@ -360,9 +360,9 @@ namespace LibSysUd.Class
                     MessageBox.Show(e.Message, "Thông báo", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }
-            string[] dirs2 = Directory.GetDirectories(path);
-            for (int i = 0; i < dirs2.Length; i++)
-                Import(ref dt, dirs2[i], dirOut, dirSrc + Path.GetFileName(dirs2[i]) + "/");
+            string[] dirs = Directory.GetDirectories(path);
+            for (int i = 0; i < dirs.Length; i++)
+                Import(ref dt, dirs[i], dirOut, dirSrc + Path.GetFileName(dirs[i]) + "/");
         }
         public static void AutoImport(string dirDay, string url)
         {
@@ -379,48 +379,48 @@ namespace LibSysUd.Class
                 }
                 for (int i = 0; i < CollectionSRC.Count; i++)
                 {
-                    CAppVersionInfo json = (CAppVersionInfo)CollectionSRC[i];
-                    if (json.CheckNew(json.lastUpdate))
+                    CAppVersionInfo info = (CAppVersionInfo)CollectionSRC[i];
+                    if (info.CheckNew(info.lastUpdate))
                     {
-                        CollectionOut.Add(json);
+                        CollectionOut.Add(info);
                     }
                 }
                 for (int i = 0; i < CollectionOut.Count; i++)
                 {
-                    CAppVersionInfo json = (CAppVersionInfo)CollectionOut[i];
-                    if (!System.IO.Directory.Exists(@"D:/" + dirDay + json.dirSrc))
-                        System.IO.Directory.CreateDirectory(@"D:/" + dirDay + json.dirSrc);
-                    if (System.IO.File.Exists(Application.StartupPath + @"\" + json.dirSrc + json.fileName))
-                        System.IO.File.Copy(Application.StartupPath + @"\" + json.dirSrc + json.fileName, "D:/" + json.urlSrc, true);
+                    CAppVersionInfo info = (CAppVersionInfo)CollectionOut[i];
+                    if (!System.IO.Directory.Exists(@"D:/" + dirDay + info.dirSrc))
+                        System.IO.Directory.CreateDirectory(@"D:/" + dirDay + info.dirSrc);
+                    if (System.IO.File.Exists(Application.StartupPath + @"\" + info.dirSrc + info.fileName))
+                        System.IO.File.Copy(Application.StartupPath + @"\" + info.dirSrc + info.fileName, "D:/" + info.urlSrc, true);
                 }
             }
             catch { }
         }
         public static void Imports(string dirDay, CLogin Login, string path, string dirSrc)
         {
-            string[] dirs = Directory.GetFiles(path);
-            for (int i = 0; i < dirs.Length; i++)
+            string[] files = Directory.GetFiles(path);
+            for (int i = 0; i < files.Length; i++)
             {
                 try
                 {
-                    FileInfo fi = new FileInfo(dirs[i]);
-                    FileVersionInfo FileVersion = FileVersionInfo.GetVersionInfo(dirs[i]);
-                    string name = Path.GetFileName(dirs[i]);
+                    FileInfo fi = new FileInfo(files[i]);
+                    FileVersionInfo FileVersion = FileVersionInfo.GetVersionInfo(files[i]);
+                    string name = Path.GetFileName(files[i]);
                     string namejpg = name.Substring(0, name.LastIndexOf("."));
-                    CAppVersionInfo json = new CAppVersionInfo(Login, dirSrc, name);
-                    DateTime LastWrite = File.GetLastWriteTime(dirs[i]);
-                    if (LastWrite.Year != json.lastUpdate.Year || LastWrite.Month != json.lastUpdate.Month || LastWrite.Day != json.lastUpdate.Day || LastWrite.Hour != json.lastUpdate.Hour || LastWrite.Minute != json.lastUpdate.Minute)
+                    CAppVersionInfo info = new CAppVersionInfo(Login, dirSrc, name);
+                    DateTime LastWrite = File.GetLastWriteTime(files[i]);
+                    if (LastWrite.Year != info.lastUpdate.Year || LastWrite.Month != info.lastUpdate.Month || LastWrite.Day != info.lastUpdate.Day || LastWrite.Hour != info.lastUpdate.Hour || LastWrite.Minute != info.lastUpdate.Minute)
                     {
-                        json.fileName = name;
-                        json.urlSrc = "/" + dirDay + dirSrc + namejpg + ".jpg";
-                        json.dirSrc = dirSrc;
-                        json.lastUpdate = LastWrite;
-                        json.fileSize = fi.Length;
-                        if (json.fileName.IndexOf("AppVersionInfo") < 0 && json.fileName.IndexOf("Import") < 0 && json.fileName.IndexOf("sysud") < 0 && json.fileName.IndexOf("ErrorLog") < 0 && json.Save())
+                        info.fileName = name;
+                        info.urlSrc = "/" + dirDay + dirSrc + namejpg + ".jpg";
+                        info.dirSrc = dirSrc;
+                        info.lastUpdate = LastWrite;
+                        info.fileSize = fi.Length;
+                        if (info.fileName.IndexOf("AppVersionInfo") < 0 && info.fileName.IndexOf("Import") < 0 && info.fileName.IndexOf("sysud") < 0 && info.fileName.IndexOf("ErrorLog") < 0 && info.Save())
                         {
                             if (!Directory.Exists(@"D:/" + dirDay + dirSrc))
                                 Directory.CreateDirectory(@"D:/" + dirDay + dirSrc);
-                            File.Copy(dirs[i], "D:/" + json.urlSrc, true);
+                            File.Copy(files[i], "D:/" + info.urlSrc, true);
                         }
                     }
                 }
@@ -429,9 +429,9 @@ namespace LibSysUd.Class
                     MessageBox.Show(E.Message, "Thông báo", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }
-            string[] dirs2 = Directory.GetDirectories(path);
-            for (int i = 0; i < dirs2.Length; i++)
-                Imports(dirDay, Login, dirs2[i], dirSrc + Path.GetFileName(dirs2[i]) + "/");
+            string[] dirs = Directory.GetDirectories(path);
+            for (int i = 0; i < dirs.Length; i++)
+                Imports(dirDay, Login, dirs[i], dirSrc + Path.GetFileName(dirs[i]) + "/");
         }
     }
 }
