@@ -36,7 +36,6 @@ namespace LibSysUd.Class
                 DataSet ds = new DataSet();
                 ds.ReadXml(url + "/" + AppVersionInfo);
                 CCollection CollectionSRC = new CCollection();
-                CCollection CollectionOut = new CCollection();
 
                 foreach (DataRow dr in ds.Tables[0].Rows)
                 {
